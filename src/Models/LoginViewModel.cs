@@ -327,7 +327,7 @@ namespace PelnoVo.Models
             {
                 this.client.DefaultRequestHeaders.Clear();
 
-                var companyUrl = "https://fw.welberio.example/client/v1/" + carrier;
+                var companyUrl = GlobalVariables.CarrierLookup + carrier;
                 var carrierDataResponse = await this.client.GetAsync(companyUrl);
                 status = carrierDataResponse.StatusCode;
                 if (carrierDataResponse.StatusCode == HttpStatusCode.OK)

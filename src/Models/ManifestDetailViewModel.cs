@@ -119,7 +119,7 @@ namespace PelnoVo.Models
                     CheckDate = DateTime.Now.ToString("M/d/yy"),
                     CheckTime = DateTime.Now.ToString("HH:mm"),
                     CheckCity = checkCity,
-                    CheckComment = CheckComment.Replace("\"", "`").Replace("'", "`"),
+                    CheckComment = (CheckComment ?? "").Replace("\"", "`").Replace("'", "`"),
                     Latitude = "",
                     Longitude = ""
                 };
@@ -221,7 +221,7 @@ namespace PelnoVo.Models
                     CheckDate = DateTime.Now.ToString("M/d/yy"),
                     CheckTime = DateTime.Now.ToString("HH:mm"),
                     CheckCity = "",
-                    CheckComment = CheckComment.Replace("\"", "`").Replace("'", "`"),
+                    CheckComment = (CheckComment ?? "").Replace("\"", "`").Replace("'", "`"),
                     Latitude = "",
                     Longitude = ""
                 };

@@ -134,7 +134,7 @@ namespace PelnoVo.Models
                     CheckDate = DateTime.Now.ToString("M/d/yy"),
                     CheckTime = DateTime.Now.ToString("HH:mm"),
                     CheckCity = GlobalVariables.SelectedStop.StopState + GlobalVariables.SelectedStop.StopCity,
-                    CheckComment = CheckComment.Replace("\"", "`").Replace("'", "`") ?? "",
+                    CheckComment = (CheckComment ?? "").Replace("\"", "`").Replace("'", "`"),
                     Latitude = "",
                     Longitude = ""
                 };

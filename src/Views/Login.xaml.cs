@@ -74,7 +74,7 @@ namespace PelnoVo.Views
                 // With no saved logo the embedded default is shown; a saved value that is not a
                 // valid URI throws and is handled below.
                 if (logofile == null)
-                    logoImage.Source = ImageSource.FromResource("PelnoVo.WelbeRioLogo.png", null);
+                    logoImage.Source = ImageSource.FromResource("PelnoVo.WelbeRioLogo.png", (System.Reflection.Assembly)null);
                 else
                     logoImage.Source = new Uri(logofile.Value);
             }
