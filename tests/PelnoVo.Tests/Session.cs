@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using PelnoVo.Phone;
+using PelnoVo.Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PelnoVo.Tests
+{
+    /// <summary>A server stand-in and the stand-in phone running the app against it, in one folder.</summary>
+    sealed class Session : IDisposable
+    {
+        public readonly string Folder = Directory.CreateTempSubdirectory("pelnovo").FullName;
+        public readonly int Port = FreePort();
+        public CarrierServer Server;
+        public Phone.Phone Phone;
+
+        public Session(bool paid = true, string camera = null)
+        {
+            StartServer();
+            if (paid)
+            {
+                Server.MarkPaid("acme");
+                Server.MarkPaid("bolt");
+            }
+            Restart(camera);
+        }
+
+        public string Photos => Path.Combine(Folder, "photos");
+
+        public void StartServer() => Server = CarrierServer.Start(Port, Path.Combine(AppContext.BaseDirectory, "seed.json"), Photos);
+
+        /// <summary>Starts the app again on the same database, as a phone does after it is closed.</summary>
+        public void Restart(string camera = null)
+        {
+            Phone?.Stop();
+            Phone = PelnoVo.Phone.Phone.Start(Path.Combine(Folder, "app.db3"), "http://127.0.0.1:" + Port + "/client/v1/", camera);
+        }
+
+        public string Do(params string[] commands)
+        {
+            string screen = null;
+            foreach (var command in commands)
+                screen = Phone.Do(command);
+            return screen;
+        }
+
+        public string SignOn(string code = "acme", string driver = "101", string password = "truck101") =>
+            Do("type Company Code = " + code, "type Driver ID = " + driver, "type Password = " + password, "tap Sign On");
+
+        public void Dispose()
+        {
+            Phone.Stop();
+            Server.Stop();
+        }
+
+        static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+    }
+}
