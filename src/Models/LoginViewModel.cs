@@ -188,6 +188,9 @@ namespace PelnoVo.Models
 
                     LocalStorage entityID = list.Find(x => x.Key == "EntityID");
                     GlobalVariables.EntityID = entityID.Value;
+
+                    LocalStorage imagequality = list.Find(x => x.Key == "Imagequality");
+                    GlobalVariables.Imagequality = int.Parse(imagequality.Value);
                 }
                 else
                 {
@@ -335,6 +338,11 @@ namespace PelnoVo.Models
                     var carrierDataResponseString = await carrierDataResponse.Content.ReadAsStringAsync();
                     CarrierData responseData = JsonConvert.DeserializeObject<CarrierData>(carrierDataResponseString);
                     GlobalVariables.CreditHold = responseData.CreditHold;
+                    // A held carrier is not kept, so the next Sign On asks the lookup again.
+                    if (responseData.CreditHold)
+                    {
+                        return status;
+                    }
 
                     GlobalVariables.EntityID = responseData.EntityID;
                     await localStorage.SetItem("EntityID", responseData.EntityID);

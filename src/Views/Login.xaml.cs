@@ -73,7 +73,7 @@ namespace PelnoVo.Views
                 LocalStorage logofile = localStorageItems.Find(x => x.Key == "Logofile");
                 // With no saved logo the embedded default is shown; a saved value that is not a
                 // valid URI throws and is handled below.
-                if (logofile == null)
+                if (string.IsNullOrEmpty(logofile?.Value))
                     logoImage.Source = ImageSource.FromResource("PelnoVo.WelbeRioLogo.png", (System.Reflection.Assembly)null);
                 else
                     logoImage.Source = new Uri(logofile.Value);

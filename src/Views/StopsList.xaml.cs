@@ -88,6 +88,9 @@ namespace PelnoVo.Views
         public async void DeclineStopOff(object sender, EventArgs e)
         {
             var btn = (Button)sender;
+            // Read before the prompt: when it closes the page appears again, the list is rebuilt
+            // and this row's button loses its binding.
+            var id = (int)btn.CommandParameter;
             var cancelResponce = await InputBox(Navigation);
 
             // Only a non-empty reason records a decline. Cancel returns "", which skips everything
@@ -95,7 +98,6 @@ namespace PelnoVo.Views
             if (cancelResponce != (""))
             {
                 await DisplayAlert("Declined!", "You have Declined this Stop", "OK");
-                var id = (int)btn.CommandParameter;
                 foreach (var stop in GlobalVariables.SelectedManifest.Stops)
                 {
                     if (stop.StopID == id)

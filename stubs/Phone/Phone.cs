@@ -295,6 +295,7 @@ namespace PelnoVo.Phone
                 case Grid grid:
                     foreach (var row in grid.Children.GroupBy(Grid.GetRow).OrderBy(g => g.Key))
                         lines.Add(string.Join(" ", row.OrderBy(Grid.GetColumn).SelectMany(Lines)));
+                    lines.RemoveAll(line => line.Trim().Length == 0);
                     break;
                 case StackLayout stack when stack.Orientation == StackOrientation.Horizontal:
                     lines.Add(string.Join(" ", stack.Children.SelectMany(Lines)));

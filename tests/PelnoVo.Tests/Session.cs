@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
+using Newtonsoft.Json.Linq;
 using PelnoVo.Phone;
 using PelnoVo.Server;
 using Xunit;
@@ -50,6 +53,14 @@ namespace PelnoVo.Tests
 
         public string SignOn(string code = "acme", string driver = "101", string password = "truck101") =>
             Do("type Company Code = " + code, "type Driver ID = " + driver, "type Password = " + password, "tap Sign On");
+
+        /// <summary>The driver as the server now holds it.</summary>
+        public JObject ServerDriver(string code = "acme", string driver = "101", string password = "truck101")
+        {
+            using var client = new HttpClient();
+            client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(driver + ":" + password)));
+            return JObject.Parse(client.GetStringAsync(Server.Url + "/carrier/" + code + "/driver/v3/" + driver).Result);
+        }
 
         public void Dispose()
         {
