@@ -16,6 +16,9 @@ namespace PelnoVo.Phone
     {
         static readonly PropertyInfo PlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
+        /// <summary>The app's state as a new process has it, before any phone started.</summary>
+        static readonly Dictionary<PropertyInfo, object> FreshState = typeof(GlobalVariables).GetProperties(BindingFlags.Public | BindingFlags.Static).ToDictionary(p => p, p => p.GetValue(null));
+
         readonly UiThread ui = new UiThread();
         readonly List<AlertArguments> alerts = new List<AlertArguments>();
         Page shown;
@@ -30,7 +33,8 @@ namespace PelnoVo.Phone
         public static Phone Start(string dbPath, string lookup = null, string cameraImage = null)
         {
             var phone = new Phone();
-            typeof(GlobalVariables).TypeInitializer.Invoke(null, null);
+            foreach (var setting in FreshState)
+                setting.Key.SetValue(null, setting.Value);
             if (lookup != null)
                 GlobalVariables.CarrierLookup = lookup;
             Plugin.Media.CrossMedia.CameraImage = cameraImage;
@@ -93,7 +97,9 @@ namespace PelnoVo.Phone
                 case "screen":
                     return null;
                 case "answer":
-                    var alert = alerts[0];
+                    var alert = alerts.FirstOrDefault();
+                    if (alert == null)
+                        return "No alert is open.";
                     if (!Same(rest, alert.Accept) && !Same(rest, alert.Cancel))
                         return "The alert has no button " + rest + ".";
                     alerts.RemoveAt(0);
@@ -197,8 +203,7 @@ namespace PelnoVo.Phone
                         continue;
                     if (Application.Current == null)
                         continue;
-                    Show();
-                    if (ui.RunNext(20))
+                    if (Show())
                         continue;
                     // Each open alert or prompt holds the async method that waits on it.
                     if (ui.Running <= alerts.Count + Application.Current.MainPage.Navigation.ModalStack.Count)
@@ -212,19 +217,20 @@ namespace PelnoVo.Phone
         }
 
         /// <summary>Makes every page live, as a platform does, and sends Appearing and
-        /// Disappearing when the page on screen changes.</summary>
-        void Show()
+        /// Disappearing when the page on screen changes; true when it did.</summary>
+        bool Show()
         {
             foreach (var page in Pages(Application.Current.MainPage).Concat(Application.Current.MainPage.Navigation.ModalStack))
                 if (!(bool)PlatformEnabled.GetValue(page))
                     PlatformEnabled.SetValue(page, true);
             var top = Path().Last();
             if (top == shown)
-                return;
+                return false;
             var old = shown;
             shown = top;
             old?.SendDisappearing();
             top.SendAppearing();
+            return true;
         }
 
         static IEnumerable<Page> Pages(Page page)
