@@ -55,11 +55,17 @@ namespace PelnoVo.Tests
             Do("type Company Code = " + code, "type Driver ID = " + driver, "type Password = " + password, "tap Sign On");
 
         /// <summary>The driver as the server now holds it.</summary>
-        public JObject ServerDriver(string code = "acme", string driver = "101", string password = "truck101")
+        public JObject ServerDriver() => JObject.Parse(Client().GetStringAsync(Server.Url + "/carrier/acme/driver/v3/101").Result);
+
+        /// <summary>A change made on the server, as the office would make it.</summary>
+        public void ServerPut(string path, string json) =>
+            Client().PutAsync(Server.Url + "/carrier/acme/" + path, new StringContent(json, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+
+        static HttpClient Client()
         {
-            using var client = new HttpClient();
-            client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(driver + ":" + password)));
-            return JObject.Parse(client.GetStringAsync(Server.Url + "/carrier/" + code + "/driver/v3/" + driver).Result);
+            var client = new HttpClient();
+            client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("101:truck101")));
+            return client;
         }
 
         public void Dispose()
