@@ -93,9 +93,9 @@ namespace PelnoVo.Views
             var id = (int)btn.CommandParameter;
             var cancelResponce = await InputBox(Navigation);
 
-            // Only a non-empty reason records a decline. Cancel returns "", which skips everything
-            // below.
-            if (cancelResponce != (""))
+            // Only a non-empty reason records a decline. Cancel returns "", and Ok with nothing
+            // typed returns null; both skip everything below.
+            if (!string.IsNullOrEmpty(cancelResponce))
             {
                 await DisplayAlert("Declined!", "You have Declined this Stop", "OK");
                 foreach (var stop in GlobalVariables.SelectedManifest.Stops)
