@@ -198,7 +198,7 @@ namespace PelnoVo.Server
 
         static void Apply(JObject target, JObject sent, params string[] fields)
         {
-            foreach (var field in fields)
+            foreach (var field in fields.Where(sent.ContainsKey))
                 target[field] = sent[field];
         }
     }
