@@ -40,7 +40,7 @@ namespace PelnoVo.Phone
             Plugin.Media.CrossMedia.CameraImage = cameraImage;
             phone.OnUiThread(() =>
             {
-                Device.PlatformServices = new PlatformServices(phone.ui, Thread.CurrentThread) { OpenUri = uri => phone.OpenedUri = uri.ToString() };
+                Device.PlatformServices = new PlatformServices(phone.ui, Thread.CurrentThread) { OpenUri = uri => phone.OpenedUri = uri.ToString(), Storage = System.IO.Path.GetDirectoryName(dbPath) };
                 Device.Info = new PhoneDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();

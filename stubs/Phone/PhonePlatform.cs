@@ -55,6 +55,9 @@ namespace PelnoVo.Phone
 
         public Action<Uri> OpenUri { get; set; }
 
+        /// <summary>The app's own folder on the phone.</summary>
+        public string Storage { get; set; }
+
         public bool IsInvokeRequired => Thread.CurrentThread != thread;
 
         public string RuntimePlatform => Device.Android;
@@ -84,7 +87,7 @@ namespace PelnoVo.Phone
             return new MemoryStream(await client.GetByteArrayAsync(uri, cancellationToken));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on the stand-in phone.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage(Storage);
 
         public void OpenUriAction(Uri uri) => OpenUri?.Invoke(uri);
 
@@ -101,6 +104,28 @@ namespace PelnoVo.Phone
         public void QuitApplication() { }
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 20));
+    }
+
+    /// <summary>The app's store (Forms caches downloaded images there): a folder of the phone's.</summary>
+    class AppStorage : IIsolatedStorageFile
+    {
+        readonly string root;
+
+        public AppStorage(string root) => this.root = root;
+
+        string Full(string path) => Path.Combine(root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult<DateTimeOffset>(File.GetLastWriteTime(Full(path)));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     /// <summary>Nothing animates on a text screen: the ticker's timer never runs.</summary>

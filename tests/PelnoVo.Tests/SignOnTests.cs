@@ -4,6 +4,11 @@ namespace PelnoVo.Tests
 {
     public class SignOnTests
     {
+        /// <summary>Driver 103 on Register with the terms agreed, the password "fresh1" and the confirmation given.</summary>
+        static void Register(Session s, string controlNo, string confirm) =>
+            s.Do("tap Register", "type Company Code = acme", "type Driver ID = 103", "type Control Number = " + controlNo,
+                "type Password = fresh1", "type Confirm Password = " + confirm, "switch I agree with the on");
+
         [Fact]
         public void SignOnOpensTheTabsWithTheDriversManifests()
         {
@@ -30,8 +35,7 @@ namespace PelnoVo.Tests
         public void RegisterSetsThePasswordThatSignsOn()
         {
             using var s = new Session();
-            s.Do("tap Register", "type Company Code = acme", "type Driver ID = 103", "type Control Number = 7733",
-                "type Password = fresh1", "type Confirm Password = fresh1", "switch I agree with the on");
+            Register(s, "7733", "fresh1");
             Assert.Contains("!! Registered", s.Do("tap Register"));
             Assert.Contains("== Sign On ==", s.Do("answer OK"));
             Assert.Contains("Tabs:", s.SignOn(driver: "103", password: "fresh1"));
@@ -122,8 +126,7 @@ namespace PelnoVo.Tests
         public void RegisterChecksThePasswordsAndTheTerms()
         {
             using var s = new Session();
-            s.Do("tap Register", "type Company Code = acme", "type Driver ID = 103", "type Control Number = 7733",
-                "type Password = fresh1", "type Confirm Password = fresh2", "switch I agree with the on");
+            Register(s, "7733", "fresh2");
             Assert.Contains("!! Error: Passwords do not match.", s.Do("tap Register"));
             s.Do("answer OK", "type Confirm Password = fresh1", "switch I agree with the off");
             Assert.Contains("!! Error: Please agree to the Terms and Conditions.", s.Do("tap Register"));
@@ -133,8 +136,7 @@ namespace PelnoVo.Tests
         public void ARefusedRegistrationShowsTheServersReason()
         {
             using var s = new Session();
-            s.Do("tap Register", "type Company Code = acme", "type Driver ID = 103", "type Control Number = 1111",
-                "type Password = fresh1", "type Confirm Password = fresh1", "switch I agree with the on");
+            Register(s, "1111", "fresh1");
             Assert.Contains("!! Unable to Register: The Driver ID and Control Number do not match.", s.Do("tap Register"));
             Assert.Contains("== Register ==", s.Do("answer OK"));
         }

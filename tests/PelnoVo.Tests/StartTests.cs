@@ -18,6 +18,15 @@ namespace PelnoVo.Tests
         }
 
         [Fact]
+        public void TheCarriersSavedLogoAddressIsShown()
+        {
+            using var s = new Session();
+            s.SignOn("bolt", "201", "truck201");
+            s.Restart();
+            Assert.Contains("[image: https://bolt.example/logo.png]\nCompany Code: [bolt]", s.Phone.Screen);
+        }
+
+        [Fact]
         public void SignOnWithAnEmptyFieldIsRefused()
         {
             using var s = new Session();
