@@ -120,9 +120,10 @@ namespace PelnoVo.Phone
                     return Tap(rest);
                 case "row":
                     var list = Visible(Path().Last()).OfType<ListView>().FirstOrDefault();
-                    if (list == null || !int.TryParse(rest, out int row) || row < 1 || row > Rows(list).Count)
+                    var cell = Row(list, rest);
+                    if (cell == null)
                         return "No row " + rest + ".";
-                    list.NotifyRowTapped(row - 1, Rows(list)[row - 1]);
+                    list.NotifyRowTapped(Rows(list).IndexOf(cell), cell);
                     return null;
                 case "pull":
                     var pulled = Visible(Path().Last()).OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled);
@@ -174,10 +175,10 @@ namespace PelnoVo.Phone
             int hash = rest.LastIndexOf(" #", StringComparison.Ordinal);
             if (hash >= 0)
             {
-                var list = scope.OfType<ListView>().FirstOrDefault();
-                if (list == null || !int.TryParse(rest.Substring(hash + 2), out int row) || row < 1 || row > Rows(list).Count)
+                var cell = Row(scope.OfType<ListView>().FirstOrDefault(), rest.Substring(hash + 2));
+                if (cell == null)
                     return "No row " + rest.Substring(hash + 2) + ".";
-                scope = Visible(((ViewCell)Rows(list)[row - 1]).View);
+                scope = Visible(((ViewCell)cell).View);
                 rest = rest.Substring(0, hash);
             }
             var button = scope.OfType<Button>().FirstOrDefault(b => Same(b.Text, rest));
@@ -251,6 +252,10 @@ namespace PelnoVo.Phone
                 path.Add(page = container.CurrentPage);
             return path;
         }
+
+        /// <summary>The cell of row N (from 1) of the list; null when there is no such row.</summary>
+        static Cell Row(ListView list, string n) =>
+            list != null && int.TryParse(n, out int row) && row >= 1 && row <= Rows(list).Count ? Rows(list)[row - 1] : null;
 
         static IList<Cell> Rows(ListView list)
         {
