@@ -22,6 +22,22 @@ namespace PelnoVo.Tests
         }
 
         [Fact]
+        public void APullWithoutTheServerKeepsTheListUntilItIsBack()
+        {
+            using var s = new Session();
+            s.SignOn();
+            s.Server.Stop();
+            string screen = s.Do("pull");
+            Assert.Contains("!! Network is unavailable", screen);
+            Assert.Contains("#2 M-1002", s.Do("answer OK"));
+            s.StartServer();
+            s.ServerPut("manifeststart/v2/1001", "{}");
+            screen = s.Do("pull");
+            Assert.Contains("!! Reconnected", screen);
+            Assert.Contains("#1 M-1001  -  Started", s.Do("answer OK"));
+        }
+
+        [Fact]
         public void ADriverWithoutManifestsIsToldSo()
         {
             using var s = new Session();

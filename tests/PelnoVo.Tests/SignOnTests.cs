@@ -89,6 +89,22 @@ namespace PelnoVo.Tests
         }
 
         [Fact]
+        public void TheCarrierLookupIsKeptThreeDays()
+        {
+            using var s = new Session();
+            s.SignOn();
+            s.Do("tab Log Off");
+            // A new server answers held for every carrier; a lookup kept from today is not asked again.
+            s.Server.Stop();
+            s.StartServer();
+            Assert.Contains("Tabs:", s.Do("type Driver ID = 101", "type Password = truck101", "tap Sign On"));
+            s.Do("tab Log Off");
+            using (var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(s.Folder, "app.db3")))
+                db.Execute("UPDATE localstorage SET Value = ? WHERE Key = ?", System.DateTime.Now.AddDays(-3).ToString(), "LastCreditCheck");
+            Assert.Contains("!! Warning: App is unavailable", s.Do("type Driver ID = 101", "type Password = truck101", "tap Sign On"));
+        }
+
+        [Fact]
         public void AWrongPasswordShowsTheServersMessage()
         {
             using var s = new Session();
