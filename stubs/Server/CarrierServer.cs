@@ -140,7 +140,7 @@ namespace PelnoVo.Server
                     Apply(target, sent, "DriverConfirmed", "CheckDate", "CheckTime", "CheckComment");
                     break;
                 case "manifestorder":
-                    Apply(target, sent, "OrderStatus", "SignedBy", "Pieces", "ShipWeight", "CheckDate", "CheckTime", "CheckCity", "CheckComment");
+                    Apply(target, sent, "OrderStatus", "SignedBy", "OrderNo", "Pieces", "ShipWeight", "CheckDate", "CheckTime", "CheckCity", "CheckComment");
                     break;
                 case "manifestphoto":
                     byte[] image = Convert.FromBase64String(sent.Value<string>("Base64Data"));

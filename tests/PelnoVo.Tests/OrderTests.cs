@@ -55,10 +55,10 @@ namespace PelnoVo.Tests
         {
             using var s = new Session();
             AtOrders(s, 1);
-            string screen = s.Do("row 1", "pick Status = Short", "type Actual Pieces = 9", "type Actual Weight = 1100", "type Comment = one case torn", "tap Update Order");
-            Assert.Contains("#1 ORD-9001  -  PICK  -  Short", screen);
+            string screen = s.Do("row 1", "pick Status = Short", "type Order No = QO-6101A", "type Actual Pieces = 9", "type Actual Weight = 1100", "type Comment = one case torn", "tap Update Order");
+            Assert.Contains("#1 QO-6101A  -  PICK  -  Short", screen);
             var order = Order(s, 9001);
-            Assert.Equal(new object[] { "Short", 9, 1100, "one case torn" }, new object[] { (string)order["OrderStatus"], (int)order["Pieces"], (int)order["ShipWeight"], (string)order["CheckComment"] });
+            Assert.Equal(new object[] { "Short", "QO-6101A", 9, 1100, "one case torn" }, new object[] { (string)order["OrderStatus"], (string)order["OrderNo"], (int)order["Pieces"], (int)order["ShipWeight"], (string)order["CheckComment"] });
 
             screen = s.Do("back", "back", "row 2", "tap Arrive", "tap Orders", "row 1", "type Signed By = Sam Poe", "tap Update Order");
             Assert.Contains("#1 ORD-9002  -  DROP  -  Completed", screen);
