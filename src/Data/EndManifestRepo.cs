@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using SQLite;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -55,9 +56,9 @@ namespace PelnoVo.Data
             return conn.DeleteAsync(item);
         }
 
-        public void DropTable()
+        public Task<int> DropTable()
         {
-            conn.DropTableAsync<ManifestEnd>();
+            return conn.DropTableAsync<ManifestEnd>();
         }
 
         /// <summary>
@@ -85,7 +86,7 @@ namespace PelnoVo.Data
                         // failed send leaves it to be retried later.
                         if (response.IsSuccessStatusCode == true)
                         {
-                            GlobalVariables.Driver.Manifests.Remove(GlobalVariables.SelectedManifest);
+                            GlobalVariables.Driver.Manifests.Remove(GlobalVariables.Driver.Manifests.FirstOrDefault(m => m.ManifestID == c.ManifestID));
                             await DeleteItemAsync(c);
                             returnSuccess = true;
                         }

@@ -86,14 +86,17 @@ namespace PelnoVo.Data
 
                         if (response.IsSuccessStatusCode)
                         {
-                            // Marks SelectedManifest as started, whichever manifest the item
-                            // belongs to. Removing it and adding it back moves it to the end of
-                            // the driver's list.
-                            GlobalVariables.Driver.Manifests.Remove(GlobalVariables.SelectedManifest);
-                            // This runs before the local row is deleted, so a failed delete leaves
-                            // the item queued while the manifest already shows Started.
-                            GlobalVariables.SelectedManifest.ManifestStatus = "Started";
-                            GlobalVariables.Driver.Manifests.Add(GlobalVariables.SelectedManifest);
+                            // Marks the item's manifest as started. Removing it and adding it
+                            // back moves it to the end of the driver's list.
+                            Manifest started = GlobalVariables.Driver.Manifests.FirstOrDefault(m => m.ManifestID == item.ManifestID);
+                            if (started != null)
+                            {
+                                GlobalVariables.Driver.Manifests.Remove(started);
+                                // This runs before the local row is deleted, so a failed delete
+                                // leaves the item queued while the manifest already shows Started.
+                                started.ManifestStatus = "Started";
+                                GlobalVariables.Driver.Manifests.Add(started);
+                            }
 
                             await DeleteItemAsync(item);
                             returnSuccess = true;

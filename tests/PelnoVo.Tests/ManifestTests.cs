@@ -111,13 +111,36 @@ namespace PelnoVo.Tests
             using (var db = new SQLiteConnection(Path.Combine(s.Folder, "app.db3")))
                 Assert.Equal(1500, db.Table<ManifestStart>().Single().BegOdom);
 
+            // Sent from the other manifest's stops: the list kept while the server is away shows the
+            // start on the manifest it was made for.
+            s.Do("answer OK", "back", "answer OK");
             s.StartServer();
-            screen = s.Do("answer OK", "tap Manifest Stops");
+            screen = s.Do("row 2", "tap Manifest Stops");
             Assert.Contains("== Stops ==", screen);
             Assert.Contains("!! Reconnected", screen);
             Assert.Equal("Started", Manifest(s.ServerDriver(), 1001));
             using (var db = new SQLiteConnection(Path.Combine(s.Folder, "app.db3")))
                 Assert.Equal(0, db.Table<ManifestStart>().Count());
+            s.Do("answer OK");
+            s.Server.Stop();
+            Assert.Contains("M-1001  -  Started", s.Do("back", "back", "answer OK"));
+        }
+
+        [Fact]
+        public void AnEndMadeOfflineLeavesTheListWhenItIsSent()
+        {
+            using var s = new Session();
+            s.SignOn();
+            s.Server.Stop();
+            Assert.Contains("!! Network is unavailable", s.Do("row 2", "type End Odometer = 1300", "tap End Manifest"));
+            s.Do("answer OK", "back", "answer OK");
+            s.StartServer();
+            s.Do("row 1", "tap Manifest Stops", "answer OK");
+            Assert.Null(Manifest(s.ServerDriver(), 1002));
+            s.Server.Stop();
+            string screen = s.Do("back", "back", "answer OK");
+            Assert.Contains("#1 M-1001", screen);
+            Assert.DoesNotContain("M-1002", screen);
         }
     }
 }
