@@ -249,7 +249,7 @@ namespace PelnoVo.Models
                 var parameters = new LoginJSON();
 
                 DateTime myDateTime = DateTime.Now;
-                parameters.localDateTime = myDateTime.ToString("yyyy-MM-dd hh:mm");
+                parameters.localDateTime = myDateTime.ToString("yyyy-MM-dd HH:mm");
                 var jsonToSend = new StringContent(JsonConvert.SerializeObject(parameters), Encoding.UTF8, "application/json");
 
                 var response = await this.client.PostAsync(routerUrl, jsonToSend);
@@ -276,7 +276,8 @@ namespace PelnoVo.Models
                 {
                     foreach (System.Collections.DictionaryEntry item in e.Data)
                     {
-                        if (item.Key.ToString() == "message")
+                        // Model-state messages are keyed by their index.
+                        if (item.Key.ToString() == "message" || item.Key is int)
                         {
                             await Application.Current.MainPage.DisplayAlert("Unable to Sign On", item.Value.ToString(), "OK");
                         }
@@ -286,8 +287,6 @@ namespace PelnoVo.Models
                             GlobalVariables.LostConnection = true;
                         }
                     }
-
-                    throw e;
                 }
             }
             return status;
@@ -374,6 +373,7 @@ namespace PelnoVo.Models
             {
                 await Application.Current.MainPage.DisplayAlert("Network is unavailable", "Your device has lost network connectivity, once connected try again.", "OK");
                 GlobalVariables.LostConnection = true;
+                status = HttpStatusCode.Gone;
             }
             return status;
         }

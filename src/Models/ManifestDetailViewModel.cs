@@ -178,11 +178,10 @@ namespace PelnoVo.Models
                 }
 
 
-                //--In case odom mileages are null
-                if (this.BegOdom == null) { this.BegOdom = "0"; }
-                // Null readings become "0" for the checks below. An empty string is not mapped and
-                // makes int.Parse throw.
-                if (this.EndOdom == null) { this.EndOdom = "0"; }
+                //--In case odom mileages are null or cleared
+                if (string.IsNullOrEmpty(this.BegOdom)) { this.BegOdom = "0"; }
+                // Null or empty readings become "0" for the checks below.
+                if (string.IsNullOrEmpty(this.EndOdom)) { this.EndOdom = "0"; }
 
                 //--Checks
                 if (count > 0)

@@ -42,7 +42,7 @@ namespace PelnoVo.Models
         private int shipWeight = GlobalVariables.SelectedOrder.ShipWeight;
         private string signedBy = GlobalVariables.SelectedOrder.SignedBy ?? "";
         private string checkComment = GlobalVariables.SelectedOrder.CheckComment;
-        private string orderStatus;
+        private string orderStatus = GlobalVariables.SelectedOrder.OrderStatus;
         #endregion
 
         // Models APP defined commands
@@ -83,8 +83,8 @@ namespace PelnoVo.Models
                 if (GlobalVariables.Imagequality == 0) { HideCamera = true; }
                 else { HideCamera = false; }
 
-                // Set the orders status to completed and set items picked up to the order default amount
-                if ((GlobalVariables.SelectedOrder.OrderStatus != "Completed") || (GlobalVariables.SelectedOrder.OrderStatus != "Refused") || (GlobalVariables.SelectedOrder.OrderStatus != "Over") || (GlobalVariables.SelectedOrder.OrderStatus != "Short") || (GlobalVariables.SelectedOrder.OrderStatus != "Damaged"))
+                // Set the orders status to completed, unless it already has a result, and set items picked up to the order default amount
+                if ((GlobalVariables.SelectedOrder.OrderStatus != "Completed") && (GlobalVariables.SelectedOrder.OrderStatus != "Refused") && (GlobalVariables.SelectedOrder.OrderStatus != "Over") && (GlobalVariables.SelectedOrder.OrderStatus != "Short") && (GlobalVariables.SelectedOrder.OrderStatus != "Damaged"))
                 {
                     OrderStatus = "Completed";
                 }
@@ -201,6 +201,8 @@ namespace PelnoVo.Models
                     System.IO.Stream stream = file.GetStream();
                     byte[] bytes = new Byte[stream.Length];
                     await stream.ReadAsync(bytes, 0, (int)stream.Length);
+                    stream.Dispose();
+                    file.Dispose();
                     // Base64 grows the data by 4/3. For example, a 300,000-byte photo becomes
                     // 400,000 characters in the stored row.
                     string base64Data = System.Convert.ToBase64String(bytes);

@@ -22,13 +22,16 @@ namespace Plugin.Media.Abstractions
         public CameraDevice DefaultCamera { get; set; }
     }
 
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         public MediaFile(string path) { Path = path; }
 
         public string Path { get; }
 
         public Stream GetStream() => File.OpenRead(Path);
+
+        // Holds no handle of its own: each stream that GetStream opens is closed by its reader.
+        public void Dispose() { }
     }
 
     public interface IMedia

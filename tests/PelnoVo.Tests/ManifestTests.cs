@@ -76,6 +76,8 @@ namespace PelnoVo.Tests
             using var s = new Session();
             s.SignOn();
             Assert.Contains("!! TORSAREX Driver Mobile: You have not entered your ending Hub or Odometer mileage", s.Do("row 2", "tap End Manifest"));
+            // An entry typed and cleared again is missing too.
+            Assert.Contains("!! TORSAREX Driver Mobile: You have not entered your ending Hub or Odometer mileage", s.Do("answer info", "type End Odometer = 1300", "type End Odometer = ", "tap End Manifest"));
         }
 
         [Fact]

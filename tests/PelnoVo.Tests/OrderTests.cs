@@ -60,7 +60,10 @@ namespace PelnoVo.Tests
             var order = Order(s, 9001);
             Assert.Equal(new object[] { "Short", "QO-6101A", 9, 1100, "one case torn" }, new object[] { (string)order["OrderStatus"], (string)order["OrderNo"], (int)order["Pieces"], (int)order["ShipWeight"], (string)order["CheckComment"] });
 
-            screen = s.Do("back", "back", "row 2", "tap Arrive", "tap Orders", "row 1", "type Signed By = Sam Poe", "tap Update Order");
+            // Opened again, the order keeps the status it was given.
+            Assert.Contains("Status: [Short v]", s.Do("row 1"));
+
+            screen = s.Do("back", "back", "back", "row 2", "tap Arrive", "tap Orders", "row 1", "type Signed By = Sam Poe", "tap Update Order");
             Assert.Contains("#1 ORD-9002  -  DROP  -  Completed", screen);
             order = Order(s, 9002);
             Assert.Equal(new object[] { "Completed", "Sam Poe", "" }, new object[] { (string)order["OrderStatus"], (string)order["SignedBy"], (string)order["CheckComment"] });
