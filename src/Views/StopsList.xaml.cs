@@ -117,10 +117,10 @@ namespace PelnoVo.Views
 
         public async void ConfirmStopAsync(int stopID, string checkComment, string driverConfirmed)
         {
-            // The date has no leading zeros and a two-digit year, and the time is taken from a
-            // separate DateTime.Now call.
+            // The date has no leading zeros and a two-digit year, and the 24-hour time is taken
+            // from a separate DateTime.Now call.
             var checkDate = DateTime.Now.ToString("M/d/yy");
-            var checkTime = DateTime.Now.ToString("hh:mm");
+            var checkTime = DateTime.Now.ToString("HH:mm");
             StopConfirmed confirmStop = new StopConfirmed
             {
                 StopID = stopID,
@@ -142,6 +142,9 @@ namespace PelnoVo.Views
         {
             // Create a task completion source
             var tcs = new TaskCompletionSource<string>();
+            // Only the first tap answers: a second one before the prompt is gone would pop and set
+            // the result again.
+            bool answered = false;
 
             // Create your async modal page
             var promptLabel = new Label() { Text = "Reason for Decline:" };
@@ -157,6 +160,8 @@ namespace PelnoVo.Views
             okButton.BackgroundColor = Color.FromRgb(0.8, 0.8, 0.8);
             okButton.Clicked += async (s, e) =>
             {
+                if (answered) { return; }
+                answered = true;
                 // After a button is clicked, pop the page and set the task result
                 string responce = input1.Text;
                 // The modal is popped before the result is set, so the awaiting caller resumes
@@ -170,6 +175,8 @@ namespace PelnoVo.Views
             cancelButton.BackgroundColor = Color.FromRgb(0.8, 0.8, 0.8);
             cancelButton.Clicked += async (s, e) =>
             {
+                if (answered) { return; }
+                answered = true;
                 // After a button is clicked, pop the page and set the task result
                 await navigation.PopModalAsync();
                 // An empty string means Cancel. DeclineStopOff treats "" as "no decline" and

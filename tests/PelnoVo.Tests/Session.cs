@@ -18,6 +18,7 @@ namespace PelnoVo.Tests
     {
         public readonly string Folder = Directory.CreateTempSubdirectory("pelnovo").FullName;
         public readonly int Port = FreePort();
+        readonly string zone = Environment.GetEnvironmentVariable("TZ");
         public CarrierServer Server;
         public Phone.Phone Phone;
 
@@ -68,10 +69,20 @@ namespace PelnoVo.Tests
             return client;
         }
 
+        /// <summary>Sets the clock's zone so that the phone's time reads 3 pm, until the session ends.</summary>
+        public void Afternoon()
+        {
+            int hours = (15 - DateTime.UtcNow.Hour + 36) % 24 - 12;
+            Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (hours > 0 ? "-" : "+") + Math.Abs(hours));
+            TimeZoneInfo.ClearCachedData();
+        }
+
         public void Dispose()
         {
             Phone.Stop();
             Server.Stop();
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
         }
 
         static int FreePort()

@@ -30,11 +30,14 @@ namespace PelnoVo.Tests
         public void AcceptStopAsksThenConfirmsTheStop()
         {
             using var s = AtStops();
+            s.Afternoon();
             Assert.Contains("!! Accept Stop: Accept this Stop? [Yes, Accept Stop] [Cancel]", s.Do("tap Accept Stop #1"));
             string screen = s.Do("answer Yes, Accept Stop", "answer OK");
             Assert.Contains("#1 1  -  PICK  -  Dispatched / Lakeside Foods / Chicago ,  IL\n#2", screen);
             Assert.Equal("Accepted", (string)Stop(s, 5001)["DriverConfirmed"]);
             Assert.Equal("PU Accept: Lakeside Foods, Chicago", (string)Stop(s, 5001)["CheckComment"]);
+            // A 24-hour time: 3 pm is not sent as 03.
+            Assert.InRange(int.Parse(((string)Stop(s, 5001)["CheckTime"]).Split(':')[0]), 15, 16);
         }
 
         [Fact]
