@@ -75,19 +75,19 @@ namespace PelnoVo.Data
                     client.DefaultRequestHeaders.Clear();
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", GlobalVariables.AuthCode);
                     client.DefaultRequestHeaders.Add("X-EntityID", GlobalVariables.EntityID);
-                    List<ManifestEnd> clients = await GetItemsAsync();
-                    foreach (ManifestEnd c in clients)
+                    List<ManifestEnd> items = await GetItemsAsync();
+                    foreach (ManifestEnd item in items)
                     {
                         // The URL is keyed by ManifestID, not by the local EndManifestID.
-                        string uri = GlobalVariables.EndPoint + "/manifestend/v2/" + c.ManifestID;
-                        StringContent content = new StringContent(JsonConvert.SerializeObject(c), Encoding.UTF8, "application/json");
+                        string uri = GlobalVariables.EndPoint + "/manifestend/v2/" + item.ManifestID;
+                        StringContent content = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
                         HttpResponseMessage response = await client.PutAsync(uri, content);
                         // A record is deleted locally only after the server accepts it, so a
                         // failed send leaves it to be retried later.
                         if (response.IsSuccessStatusCode == true)
                         {
-                            GlobalVariables.Driver.Manifests.Remove(GlobalVariables.Driver.Manifests.FirstOrDefault(m => m.ManifestID == c.ManifestID));
-                            await DeleteItemAsync(c);
+                            GlobalVariables.Driver.Manifests.Remove(GlobalVariables.Driver.Manifests.FirstOrDefault(m => m.ManifestID == item.ManifestID));
+                            await DeleteItemAsync(item);
                             returnSuccess = true;
                         }
                         else
@@ -97,7 +97,7 @@ namespace PelnoVo.Data
                             // never resent.
                             if(canDelete)
                             {
-                                await DeleteItemAsync(c);
+                                await DeleteItemAsync(item);
                             }
                             
                         }

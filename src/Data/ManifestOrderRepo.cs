@@ -98,11 +98,11 @@ namespace PelnoVo.Data
                     //empty all manifest orders.
                     foreach (ManifestOrder item in await GetItemsAsync())
                     {
-                        var content1 = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
+                        var content = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
                         string uri = GlobalVariables.EndPoint + "/manifestorder/v3/" + item.StopID;
                         // Any exception here, such as no network, lands in the catch and ends the
                         // pass; items already sent stay deleted.
-                        var response = await client.PutAsync(uri, content1);
+                        var response = await client.PutAsync(uri, content);
 
                         if (response.IsSuccessStatusCode)
                         {

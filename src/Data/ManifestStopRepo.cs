@@ -94,11 +94,11 @@ namespace PelnoVo.Data
                     //empty all manifest stops.
                     foreach (ManifestStop item in await GetItemsAsync())
                     {
-                        var content1 = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
+                        var content = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
                         string uri = GlobalVariables.EndPoint + "/manifeststop/v2/" + item.StopID;
                         // A thrown exception stops the loop; remaining items stay queued for the
                         // next resync.
-                        var response = await client.PutAsync(uri, content1);
+                        var response = await client.PutAsync(uri, content);
 
                         if (response.IsSuccessStatusCode)
                         {

@@ -81,12 +81,12 @@ namespace PelnoVo.Data
                     //empty all manifest photos.
                     foreach (ManifestPhoto item in await GetItemsAsync())
                     {
-                        var content1 = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
+                        var content = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
                         // The URL carries the local auto-increment id, so the server sees
                         // device-assigned ids.
                         string uri = GlobalVariables.EndPoint + "/manifestphoto/v3/" + item.ManifestPhotoID;
                         // Base64 image data travels in the JSON body, so requests can be large.
-                        var response = await client.PutAsync(uri, content1);
+                        var response = await client.PutAsync(uri, content);
 
                         if (response.IsSuccessStatusCode)
                         {

@@ -80,9 +80,9 @@ namespace PelnoVo.Data
                     //empty all manifest starts.
                     foreach (ManifestStart item in await GetItemsAsync())
                     {
-                        var content1 = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
+                        var content = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
                         string uri = GlobalVariables.EndPoint + "/manifeststart/v2/" + item.ManifestID;
-                        var response = await client.PutAsync(uri, content1);
+                        var response = await client.PutAsync(uri, content);
 
                         if (response.IsSuccessStatusCode)
                         {

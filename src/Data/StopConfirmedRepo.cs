@@ -82,10 +82,10 @@ namespace PelnoVo.Data
                     //empty all stop confirmations.
                     foreach (StopConfirmed item in await GetItemsAsync())
                     {
-                        var content1 = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
+                        var content = new StringContent(JsonConvert.SerializeObject(item), Encoding.UTF8, "application/json");
                         // The endpoint path is addressed by StopID, not by the local row id.
                         string uri = GlobalVariables.EndPoint + "/stopConfirmed/v2/" + item.StopID;
-                        var response = await client.PutAsync(uri, content1);
+                        var response = await client.PutAsync(uri, content);
 
                         if (response.IsSuccessStatusCode)
                         {
