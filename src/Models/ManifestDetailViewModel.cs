@@ -59,7 +59,7 @@ namespace PelnoVo.Models
             InitializeManifest();
         }
 
-        // Intialize manifest showing start or end button
+        // Initialize manifest showing start or end button
         private void InitializeManifest()
         {
             // A missing odometer reading leaves BegOdom or EndOdom null. EndManifest later reads

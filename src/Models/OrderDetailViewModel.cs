@@ -52,15 +52,15 @@ namespace PelnoVo.Models
 
         public OrderDetailViewModel()
         {
-            BackCommand = new Command(BackToOrderss, () => IsEnabled);
+            BackCommand = new Command(BackToOrders, () => IsEnabled);
             UpdateCommand = new Command(UpdateOrder, () => IsEnabled);
             CameraCommand = new Command(TakePhoto, () => IsEnabled);
 
-            IntializeDetailsAsync();
+            InitializeDetailsAsync();
         }
 
         // Initial Page Load
-        async void IntializeDetailsAsync()
+        async void InitializeDetailsAsync()
         {
             try
             {
@@ -235,7 +235,7 @@ namespace PelnoVo.Models
         }
 
         // Return to Orders list page
-        private void BackToOrderss()
+        private void BackToOrders()
         {
             Navigation.PopAsync();
         }

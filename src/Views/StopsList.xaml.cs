@@ -91,11 +91,11 @@ namespace PelnoVo.Views
             // Read before the prompt: when it closes the page appears again, the list is rebuilt
             // and this row's button loses its binding.
             var id = (int)btn.CommandParameter;
-            var cancelResponce = await InputBox(Navigation);
+            var cancelResponse = await InputBox(Navigation);
 
             // Only a non-empty reason records a decline. Cancel returns "", and Ok with nothing
             // typed returns null; both skip everything below.
-            if (!string.IsNullOrEmpty(cancelResponce))
+            if (!string.IsNullOrEmpty(cancelResponse))
             {
                 await DisplayAlert("Declined!", "You have Declined this Stop", "OK");
                 foreach (var stop in GlobalVariables.SelectedManifest.Stops)
@@ -103,7 +103,7 @@ namespace PelnoVo.Views
                     if (stop.StopID == id)
                     {
                         stop.DriverConfirmed = "Declined";
-                        ConfirmStopAsync(stop.StopID, "PU Decline: " + stop.StopName + ", " + stop.StopCity + " - " + cancelResponce, "Declined");
+                        ConfirmStopAsync(stop.StopID, "PU Decline: " + stop.StopName + ", " + stop.StopCity + " - " + cancelResponse, "Declined");
                         vm.SetListView();
                         return;
                     }
@@ -137,7 +137,7 @@ namespace PelnoVo.Views
             await sqlStopConfirm.Resync(false);
         }
 
-        //Used to get a responce from the user
+        //Used to get a response from the user
         public static Task<string> InputBox(INavigation navigation)
         {
             // Create a task completion source
@@ -151,9 +151,9 @@ namespace PelnoVo.Views
             promptLabel.HorizontalOptions = LayoutOptions.Center;
             promptLabel.FontAttributes = FontAttributes.Bold;
 
-            Editor input1 = new Editor();
-            input1.HeightRequest = 200;
-            input1.BackgroundColor = Color.WhiteSmoke;
+            Editor input = new Editor();
+            input.HeightRequest = 200;
+            input.BackgroundColor = Color.WhiteSmoke;
 
             var okButton = new Button { Text = "Ok" };
             okButton.WidthRequest = 100;
@@ -163,11 +163,11 @@ namespace PelnoVo.Views
                 if (answered) { return; }
                 answered = true;
                 // After a button is clicked, pop the page and set the task result
-                string responce = input1.Text;
+                string response = input.Text;
                 // The modal is popped before the result is set, so the awaiting caller resumes
                 // with the prompt already gone.
                 await navigation.PopModalAsync();
-                tcs.SetResult(responce);
+                tcs.SetResult(response);
             };
 
             var cancelButton = new Button { Text = "Cancel" };
@@ -192,7 +192,7 @@ namespace PelnoVo.Views
 
             var outerLayout = new StackLayout
             {
-                Children = { promptLabel, input1, stackLayout },
+                Children = { promptLabel, input, stackLayout },
                 Orientation = StackOrientation.Vertical,
                 Padding = new Thickness(0, 40, 0, 0),
                 VerticalOptions = LayoutOptions.StartAndExpand,
