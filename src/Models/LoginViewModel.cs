@@ -177,8 +177,7 @@ namespace PelnoVo.Models
                     LocalStorage endpoint = list.Find(x => x.Key == "EndPoint");
                     GlobalVariables.EndPoint = endpoint.Value;
 
-                    LocalStorage appcode = lastCreditCheck;
-                    GlobalVariables.AppCode = appcode.Value;
+                    GlobalVariables.AppCode = lastCreditCheck.Value;
 
                     LocalStorage positionmins = list.Find(x => x.Key == "Positionmins");
                     GlobalVariables.Positionmins = int.Parse(positionmins.Value);
@@ -248,8 +247,7 @@ namespace PelnoVo.Models
 
                 var parameters = new LoginJSON();
 
-                DateTime myDateTime = DateTime.Now;
-                parameters.localDateTime = myDateTime.ToString("yyyy-MM-dd HH:mm");
+                parameters.localDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                 var jsonToSend = new StringContent(JsonConvert.SerializeObject(parameters), Encoding.UTF8, "application/json");
 
                 var response = await this.client.PostAsync(routerUrl, jsonToSend);
@@ -312,8 +310,8 @@ namespace PelnoVo.Models
             else
             {
                 //Plain key/value errors, such as an invalid username or password
-                var ErrorMessage = JsonConvert.DeserializeObject<Dictionary<string, string>>(jsonString);
-                foreach (var item in ErrorMessage)
+                var errorMessages = JsonConvert.DeserializeObject<Dictionary<string, string>>(jsonString);
+                foreach (var item in errorMessages)
                 {
                     result.Data.Add(item.Key, item.Value);
                 }

@@ -47,23 +47,23 @@ namespace PelnoVo.Views
                 List<LocalStorage> localStorageItems = await localStorage.GetItemsAsync();
 
                 // The company code is restored even when "remember me" is off.
-                LocalStorage CompanyCode = localStorageItems.Find(x => x.Key == "CarrierCode");
+                LocalStorage savedCompanyCode = localStorageItems.Find(x => x.Key == "CarrierCode");
 
-                if (CompanyCode != null)
-                    companyCode.Text = CompanyCode.Value;
+                if (savedCompanyCode != null)
+                    companyCode.Text = savedCompanyCode.Value;
 
-                LocalStorage RememberMe = localStorageItems.Find(x => x.Key == "RememberMe");
+                LocalStorage savedRememberMe = localStorageItems.Find(x => x.Key == "RememberMe");
                 // Only the exact string "True" restores the driver ID and password; any other
                 // value leaves them empty.
-                if (RememberMe != null && RememberMe.Value == "True")
+                if (savedRememberMe != null && savedRememberMe.Value == "True")
                 {
-                    LocalStorage DriverID = localStorageItems.Find(x => x.Key == "DriverID");
-                    if (DriverID != null)
-                        driverID.Text = DriverID.Value;
+                    LocalStorage savedDriverID = localStorageItems.Find(x => x.Key == "DriverID");
+                    if (savedDriverID != null)
+                        driverID.Text = savedDriverID.Value;
 
-                    LocalStorage Password = localStorageItems.Find(x => x.Key == "Password");
-                    if (Password != null)
-                        password.Text = Password.Value;
+                    LocalStorage savedPassword = localStorageItems.Find(x => x.Key == "Password");
+                    if (savedPassword != null)
+                        password.Text = savedPassword.Value;
 
                     LocalStorage item = localStorageItems.Find(x => x.Key == "RememberMe");
                     if (item != null)

@@ -5,7 +5,7 @@ namespace PelnoVo.Views {
     public partial class ManifestDetail : global::Xamarin.Forms.ContentPage {
         
         /// <summary>
-        /// Constructeur par défaut de ManifestDetail.
+        /// Default constructor of ManifestDetail.
         /// </summary>
         public ManifestDetail() {
             // iOS only: keeps content inside the safe area so the notch and status bar don't cover
